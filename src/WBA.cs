@@ -37,6 +37,15 @@ namespace CalteDor
 
         #endregion
 
+        #region Properties
+
+        /// <summary>
+        /// The address that Scan sends its query to.
+        /// </summary>
+        public static IPAddress BroadcastAddress { get; set; } = new IPAddress(new byte[] { 255, 255, 255, 255 });
+
+        #endregion
+
         #region Public Methods
 
         public static WBAController[] Scan()
@@ -69,7 +78,7 @@ namespace CalteDor
                         req[0] = 0x05;
                         req[1] = 0x01;
 
-                        udpClient.Send(req, req.Length, new IPEndPoint(new IPAddress(new byte[] { 255, 255, 255, 255 }), ProtoCessorPort));
+                        udpClient.Send(req, req.Length, new IPEndPoint(BroadcastAddress, ProtoCessorPort));
 
                         // These 200 ms are the only time allowed for replies. Leaving the using
                         // block disposes the client, which ends the pending receive, and its
