@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using CalteDor;
 using Xunit;
@@ -8,77 +10,50 @@ namespace CalteDor.Tests
 {
     public class WBAConfigTests
     {
-        private static WBAConfig Sample()
+        /// <summary>
+        /// Two versions, each with platform codes and a file; MD5 and Buffer only when binary keeps them.
+        /// </summary>
+        private static WBAConfig Sample(bool binary)
         {
-            WBAConfig config = new WBAConfig { MD5 = "cfg-md5", Versions = new List<WBAConfig.WBAVersion>() };
-
-            for (int i = 1; i <= 2; i++)
+            return new WBAConfig
             {
-                config.Versions.Add(new WBAConfig.WBAVersion
+                MD5 = binary ? "cfg-md5" : null,
+                Versions = Enumerable.Range(1, 2).Select(i => new WBAConfig.WBAVersion
                 {
-                    Version = "v" + i,
-                    PlatformCodes = new List<int> { i, 10 + i },
-                    Description = "desc " + i,
-                    CSVName = "fw" + i + ".csv",
-                    BinVersion = "b" + i,
-                    Default = i == 1,
+                    Version = "v" + i, PlatformCodes = new List<int> { i, 10 + i }, Description = "desc " + i,
+                    CSVName = "fw" + i + ".csv", BinVersion = "b" + i, Default = i == 1,
                     Files = new List<WBAConfig.WBAVersion.ConfigFile>
                     {
                         new WBAConfig.WBAVersion.ConfigFile
                         {
-                            Description = "file " + i, FileName = "f" + i + ".bin", Location = "/fw/" + i,
-                            MD5 = "md5-" + i, ForceDownload = i == 2, Buffer = new byte[] { 1, (byte)i }
+                            Description = "file " + i, FileName = "f" + i + ".bin", Location = "/fw/" + i, MD5 = "md5-" + i,
+                            ForceDownload = i == 2, Buffer = binary ? new byte[] { 1, (byte)i } : null
                         }
                     }
-                });
-            }
-
-            return config;
+                }).ToList()
+            };
         }
 
-        private static void AssertSame(WBAConfig expected, WBAConfig actual, bool binary)
+        private static string Describe(WBAConfig c)
         {
-            Assert.Equal(binary ? expected.MD5 : null, actual.MD5);
-            Assert.Equal(expected.Versions.Count, actual.Versions.Count);
-
-            for (int i = 0; i < expected.Versions.Count; i++)
-            {
-                WBAConfig.WBAVersion e = expected.Versions[i], a = actual.Versions[i];
-                Assert.Equal(new object[] { e.Version, e.Description, e.CSVName, e.BinVersion, e.Default },
-                             new object[] { a.Version, a.Description, a.CSVName, a.BinVersion, a.Default });
-                Assert.Equal(e.PlatformCodes, a.PlatformCodes);
-
-                WBAConfig.WBAVersion.ConfigFile ef = e.Files[0], af = Assert.Single(a.Files);
-                Assert.Equal(new object[] { ef.Description, ef.FileName, ef.Location, ef.MD5, ef.ForceDownload },
-                             new object[] { af.Description, af.FileName, af.Location, af.MD5, af.ForceDownload });
-                Assert.Equal(binary ? ef.Buffer : null, af.Buffer);
-            }
+            return c.MD5 + ";" + string.Join(";", c.Versions.Select(v => string.Join("|", v.Version, string.Join(",", v.PlatformCodes),
+                v.Description, v.CSVName, v.BinVersion, v.Default, string.Join(",", v.Files.Select(f => string.Join("/",
+                f.Description, f.FileName, f.Location, f.MD5, f.ForceDownload, f.Buffer == null ? "none" : BitConverter.ToString(f.Buffer)))))));
         }
 
-        private static List<string> Messages(out WBAConfig.MsgDelegate handler)
-        {
-            List<string> msgs = new List<string>();
-            handler = msgs.Add;
-            WBAConfig.OnMsg += handler;
-            return msgs;
-        }
-
-        [Fact]
-        public void XmlRoundTripKeepsAllButIgnoredFieldsAndBadTextGivesNull()
+        /// <summary>
+        /// Runs the test with a temporary file and the OnMsg messages it raises.
+        /// </summary>
+        private static void WithFileAndMessages(Action<string, List<string>> test)
         {
             string file = Path.GetTempFileName();
-            List<string> msgs = Messages(out WBAConfig.MsgDelegate handler);
+            List<string> msgs = new List<string>();
+            WBAConfig.MsgDelegate handler = msgs.Add;
+            WBAConfig.OnMsg += handler;
 
             try
             {
-                WBAConfig config = Sample();
-                WBAConfig.SaveXML(file, config);
-
-                AssertSame(config, WBAConfig.LoadXML(File.ReadAllText(file)), false);
-                Assert.Empty(msgs);
-
-                Assert.Null(WBAConfig.LoadXML("<NotAConfig/>"));
-                Assert.StartsWith("LoadXML, ", Assert.Single(msgs));
+                test(file, msgs);
             }
             finally
             {
@@ -88,17 +63,28 @@ namespace CalteDor.Tests
         }
 
         [Fact]
+        public void XmlRoundTripKeepsAllButIgnoredFieldsAndBadTextGivesNull()
+        {
+            WithFileAndMessages((file, msgs) =>
+            {
+                WBAConfig.SaveXML(file, Sample(true));
+
+                Assert.Equal(Describe(Sample(false)), Describe(WBAConfig.LoadXML(File.ReadAllText(file))));
+                Assert.Empty(msgs);
+
+                Assert.Null(WBAConfig.LoadXML("<NotAConfig/>"));
+                Assert.StartsWith("LoadXML, ", Assert.Single(msgs));
+            });
+        }
+
+        [Fact]
         public void BinaryRoundTripKeepsAllFieldsAndBinderRejectsUnlistedTypes()
         {
-            string file = Path.GetTempFileName();
-            List<string> msgs = Messages(out WBAConfig.MsgDelegate handler);
-
-            try
+            WithFileAndMessages((file, msgs) =>
             {
-                WBAConfig config = Sample();
-                WBAConfig.SaveBinary(file, config);
+                WBAConfig.SaveBinary(file, Sample(true));
 
-                AssertSame(config, WBAConfig.LoadBinary(file), true);
+                Assert.Equal(Describe(Sample(true)), Describe(WBAConfig.LoadBinary(file)));
                 Assert.Empty(msgs);
 
                 using (FileStream fs = File.Create(file))
@@ -110,12 +96,7 @@ namespace CalteDor.Tests
                 string msg = Assert.Single(msgs);
                 Assert.StartsWith("LoadBinary, ", msg);
                 Assert.Contains("System.Collections.Generic.List`1[[System.String", msg);
-            }
-            finally
-            {
-                WBAConfig.OnMsg -= handler;
-                File.Delete(file);
-            }
+            });
         }
     }
 }
