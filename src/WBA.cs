@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Threading;
 using System.Net.Sockets;
@@ -33,7 +34,10 @@ namespace CalteDor
 
         #region Fields
         
-        private static Queue<WBAController> ctrls;
+        // Receive callbacks add to it on I/O threads while Scan reads it, so it is a concurrent queue.
+        private static ConcurrentQueue<WBAController> ctrls;
+
+        private static readonly object scanLock = new object();
 
         #endregion
 
@@ -50,50 +54,54 @@ namespace CalteDor
 
         public static WBAController[] Scan()
         {
-            // Each scan starts a new queue, so results from an earlier scan are never returned.
-            ctrls = new Queue<WBAController>();
-
-            try
+            // Scans run one at a time, so one scan can't replace the queue that another is filling.
+            lock (scanLock)
             {
-                foreach (IPAddress ipa in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
+                // Each scan starts a new queue, so results from an earlier scan are never returned.
+                ctrls = new ConcurrentQueue<WBAController>();
+
+                try
                 {
-                    if (ipa.AddressFamily != AddressFamily.InterNetwork)
+                    foreach (IPAddress ipa in Dns.GetHostEntry(Dns.GetHostName()).AddressList)
                     {
-                        continue;
-                    }
+                        if (ipa.AddressFamily != AddressFamily.InterNetwork)
+                        {
+                            continue;
+                        }
 
-                    // Binding to each local address with port 0 sends the broadcast out of that
-                    // interface, and replies come back to this same socket.
-                    using (UdpClient udpClient = new UdpClient(new IPEndPoint(ipa, 0)))
-                    {
-                        udpClient.EnableBroadcast = true;
+                        // Binding to each local address with port 0 sends the broadcast out of that
+                        // interface, and replies come back to this same socket.
+                        using (UdpClient udpClient = new UdpClient(new IPEndPoint(ipa, 0)))
+                        {
+                            udpClient.EnableBroadcast = true;
 
-                        // The receive is started before sending so that replies that come back at
-                        // once are not lost.
-                        udpClient.BeginReceive(UDP, udpClient);
+                            // The receive is started before sending so that replies that come back at
+                            // once are not lost.
+                            udpClient.BeginReceive(UDP, udpClient);
 
-                        // The request is 196 bytes: two header bytes and the rest zero. Valid
-                        // replies start with 0x06 0x01.
-                        byte[] req = new byte[196];
-                        req[0] = 0x05;
-                        req[1] = 0x01;
+                            // The request is 196 bytes: two header bytes and the rest zero. Valid
+                            // replies start with 0x06 0x01.
+                            byte[] req = new byte[196];
+                            req[0] = 0x05;
+                            req[1] = 0x01;
 
-                        udpClient.Send(req, req.Length, new IPEndPoint(BroadcastAddress, ProtoCessorPort));
+                            udpClient.Send(req, req.Length, new IPEndPoint(BroadcastAddress, ProtoCessorPort));
 
-                        // These 200 ms are the only time allowed for replies. Leaving the using
-                        // block disposes the client, which ends the pending receive, and its
-                        // callback's error is swallowed.
-                        Thread.Sleep(200);
+                            // These 200 ms are the only time allowed for replies. Leaving the using
+                            // block disposes the client, which ends the pending receive, and its
+                            // callback's error is swallowed.
+                            Thread.Sleep(200);
+                        }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                SendMessage("Scan", ex);
-            }
+                catch (Exception ex)
+                {
+                    SendMessage("Scan", ex);
+                }
 
-            // If an exception ends the loop, the controllers already found are still returned.
-            return ctrls.ToArray();
+                // If an exception ends the loop, the controllers already found are still returned.
+                return ctrls.ToArray();
+            }
         }
 
         #endregion
