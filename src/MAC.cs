@@ -38,9 +38,9 @@ namespace CalteDor
             return macAddress;
         }
 
-        private static Int32 ConvertIPToInt32(IPAddress apAddress)
+        private static Int32 ConvertIPToInt32(IPAddress ipAddress)
         {
-            byte[] addressBytes = apAddress.GetAddressBytes();
+            byte[] addressBytes = ipAddress.GetAddressBytes();
 
             return BitConverter.ToInt32(addressBytes, 0);
         }
