@@ -129,13 +129,13 @@ namespace CalteDor
 
                 IPEndPoint ipa = new IPEndPoint(0L, 0);
 
-                byte[] cmd = c.EndReceive(ar, ref ipa);
+                byte[] reply = c.EndReceive(ar, ref ipa);
 
-                if (cmd.Length > 2 && cmd[0] == 0x06 && cmd[1] == 0x01)
+                if (reply.Length > 2 && reply[0] == 0x06 && reply[1] == 0x01)
                 {
                     // The two header bytes are skipped and the rest is split on zero bytes, so
                     // zero padding yields no empty fields.
-                    byte[][] s = Split(cmd, 0x00, 2);
+                    byte[][] s = Split(reply, 0x00, 2);
 
                     // Fields are read in order: name, version and startup.
                     if (s.GetLength(0) >= 3)
@@ -146,7 +146,7 @@ namespace CalteDor
                             Name = System.Text.Encoding.ASCII.GetString(s[0]),
                             Version = System.Text.Encoding.ASCII.GetString(s[1], 2, s[1].Length - 2),
                             Startup = System.Text.Encoding.ASCII.GetString(s[2]),
-                            MACAddress = WBAController.BufToMAC(cmd, 0x8A)
+                            MACAddress = WBAController.BufToMAC(reply, 0x8A)
                         });
                     }
                 }
@@ -168,7 +168,7 @@ namespace CalteDor
         private static byte[][] Split(byte[] buf, byte splitValue, int skipCount)
         {
             Queue<byte[]> splitBuf = new Queue<byte[]>();
-            Queue<byte> scb = new Queue<byte>();
+            Queue<byte> piece = new Queue<byte>();
 
             foreach (var b in buf)
             {
@@ -180,21 +180,21 @@ namespace CalteDor
 
                 if (b == splitValue)
                 {
-                    if (scb.Count > 0)
+                    if (piece.Count > 0)
                     {
-                        splitBuf.Enqueue(scb.ToArray());
-                        scb = new Queue<byte>();
+                        splitBuf.Enqueue(piece.ToArray());
+                        piece = new Queue<byte>();
                     }
 
                     continue;
                 }
 
-                scb.Enqueue(b);
+                piece.Enqueue(b);
             }
 
-            if (scb.Count > 0)
+            if (piece.Count > 0)
             {
-                splitBuf.Enqueue(scb.ToArray());
+                splitBuf.Enqueue(piece.ToArray());
             }
 
             return splitBuf.ToArray();
